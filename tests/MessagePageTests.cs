@@ -44,7 +44,7 @@ public class MessagePageTests
         Assert.Contains("何时审核？", page);
         Assert.DoesNotContain("另一份申请", page);
         Assert.Contains("Unread", page);
-        Assert.DoesNotContain("Unread", await View(li, "?prj=1"));
+        Assert.Contains("Read<br />申请已收到", await View(li, "?prj=1"));
     }
 
     [Fact]
@@ -83,7 +83,7 @@ public class MessagePageTests
     public async Task ProjectReplyReachesTheRecipientAndEmailsThem()
     {
         await Reply(await SignIn(5), "?prj=3", "回复丙");
-        Assert.Contains("回复丙", await View(await SignIn(1), "?prj=3"));
+        Assert.Contains("Unread<br />回复丙", await View(await SignIn(1), "?prj=3"));
         var mail = Directory.GetFiles("/tmp/wa-mail").Select(File.ReadAllText).Single(eml =>
             Encoding.UTF8.GetString(Convert.FromBase64String(eml[(eml.IndexOf("\r\n\r\n") + 4)..])).Contains("回复丙"));
         Assert.Contains("<staff@example.com>", mail);
@@ -94,9 +94,6 @@ public class MessagePageTests
     {
         var li = await SignIn(2);
         Assert.Contains("不能回复空信息！", await Reply(li, "?prj=4", ""));
-        var locked = await Reply(li, "?prj=4&proposal=99", "回复戊");
-        Assert.Contains("无法发送信息:回复戊", locked);
-        Assert.Contains("disabled", locked);
         var failed = await Reply(li, "?prj=4", "回复丁");
         Assert.Contains("发送失败,如果多次尝试失败请联系管理员！", failed);
         Assert.Contains("回复丁", failed);

@@ -40,8 +40,8 @@ public partial class Account_Message : WACommon.Web.BasePage
         string category = QueryHelper.QueryString("category");
         Category = category;
         // A project id with the System category takes precedence over the plain project and
-        // proposal branches. btnSubmit_Click checks in the same order, so the replies match the
-        // list shown.
+        // proposal branches, and a project id over a proposal id. btnSubmit_Click keeps that
+        // precedence, so the replies match the list shown.
         if (prjId != 0 && category == MessageCategory.System.ToString())
         {
             MessageList = _dalMessage.GetFrontMyMessage(CurrentUser.UserId, prjId);   
@@ -72,12 +72,13 @@ public partial class Account_Message : WACommon.Web.BasePage
 
         int msgId;
         Message modelMessage;
-        // Every listed message is reloaded and saved as Read on each bind. That costs one fetch
-        // and one update per row, and it also runs after the member's own reply.
+        // Every listed message is reloaded on each bind and saved as Read when it was sent to the
+        // member, so the member's own reply stays Unread for its recipient.
         foreach (DataRow row in MessageList.Rows)
         {
             msgId = int.Parse(row["MessageID"].ToString());
             modelMessage = _dalMessage.GetModel(msgId);
+            if (modelMessage.To != CurrentUser.UserId) continue;
             modelMessage.Status = MessageStatus.Read.ToString();
             _dalMessage.Update(modelMessage);
         }
@@ -92,7 +93,7 @@ public partial class Account_Message : WACommon.Web.BasePage
         string category = QueryHelper.QueryString("category");
 
         string msgContent;
-        if (!string.IsNullOrEmpty(txtReply.Text))
+        if (!string.IsNullOrWhiteSpace(txtReply.Text))
         {
             msgContent = txtReply.Text.Trim();
         }
@@ -132,7 +133,7 @@ public partial class Account_Message : WACommon.Web.BasePage
         }
         else
         {
-            if (proposalId != 0)
+            if (proposalId != 0 && prjId == 0)
             {
                 Message msgModel = _dalMessage.GetLastFrontUserProposalMessage(CurrentUser.UserId, proposalId);
                 // When there is no earlier message there is nobody to answer. The form is locked
