@@ -223,8 +223,7 @@ public partial class Account_Message : WACommon.Web.BasePage
                     // mail failure shows the send-failure text even though the message is already
                     // stored.
                     BingoEmail bingoEmail = MailServer.Instance.CreateBingoEmail("no-reply");
-                    QuasaLia.WADAL.Users.User myUser = new QuasaLia.WADAL.Users.User();
-                    User targetUser = myUser.GetModel(targetUserId);
+                    User targetUser = _dalUser.GetModel(targetUserId);
                     // MailAddress throws on a malformed or empty address. That lands in the catch
                     // below.
                     MailAddress mailTo = new MailAddress(targetUser.Email, targetUser.NickName);
